@@ -101,7 +101,7 @@ namespace CM2KProgrammer
 
 		private void Stepper_Step(object sender, StepperEventArgs e)
 		{
-			if (e.Direction == StepperDirection.Increment)
+			if (e.Direction == StepperDirection.Up)
 			{
 				// The stepper can move curvalue past min or max, because nothing limits it here.
 				curvalue += step;

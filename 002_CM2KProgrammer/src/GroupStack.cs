@@ -113,7 +113,7 @@ namespace CM2KProgrammer
 		/// The given items are indented under the header by a 10-wide vertical divider, below a
 		/// 600-wide horizontal rule.
 		/// </summary>
-		public static StackLayout HeaderStack(string header, StackLayoutItem[] items)
+		public static StackLayout HeaderStack(string header, params StackLayoutItem[] items)
 		{
 			var hstack = new StackLayout();
 			foreach (var i in items)
