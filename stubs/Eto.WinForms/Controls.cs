@@ -112,6 +112,124 @@ namespace Eto.WinForms
         public Size MinimumSize { get; set; }
     }
 
+    /// <summary>
+    /// Buttons made with the same controller form one group: checking one unchecks the others. A
+    /// click checks the button and runs its command; setting Checked from code does not.
+    /// </summary>
+    public class RadioButtonHandler : TextHandler<swf.RadioButton, RadioButton, RadioButton.ICallback>, RadioButton.IHandler
+    {
+        List<RadioButtonHandler> group;
+
+        public RadioButtonHandler()
+        {
+            group = new List<RadioButtonHandler> { this };
+        }
+
+        protected override swf.RadioButton CreateControl()
+        {
+            var button = new swf.RadioButton { AutoSize = true, AutoCheck = false };
+            button.Click += (sender, e) =>
+            {
+                Checked = true;
+                Callback.OnClick(Widget, EventArgs.Empty);
+            };
+            return button;
+        }
+
+        public void Create(RadioButton controller)
+        {
+            var first = controller?.Handler as RadioButtonHandler;
+            if (first == null) return;
+            group = first.group;
+            group.Add(this);
+        }
+
+        public bool Checked
+        {
+            get { return Control.Checked; }
+            set
+            {
+                // Mono may check a clicked button itself, so the others are unchecked regardless.
+                var changed = Control.Checked != value;
+                Control.Checked = value;
+                if (value)
+                {
+                    foreach (var other in group.Where(other => other != this)) other.Checked = false;
+                }
+                if (changed) Callback.OnCheckedChanged(Widget, EventArgs.Empty);
+            }
+        }
+    }
+
+    public class TextBoxHandler : TextHandler<swf.TextBox, TextBox, TextBox.ICallback>, TextBox.IHandler
+    {
+        protected override swf.TextBox CreateControl() => new swf.TextBox();
+
+        public TextAlignment TextAlignment
+        {
+            get { return Control.TextAlign == swf.HorizontalAlignment.Center ? TextAlignment.Center : Control.TextAlign == swf.HorizontalAlignment.Right ? TextAlignment.Right : TextAlignment.Left; }
+            set { Control.TextAlign = value == TextAlignment.Center ? swf.HorizontalAlignment.Center : value == TextAlignment.Right ? swf.HorizontalAlignment.Right : swf.HorizontalAlignment.Left; }
+        }
+
+        public bool ReadOnly { get { return Control.ReadOnly; } set { Control.ReadOnly = value; } }
+        public int MaxLength { get { return Control.MaxLength; } set { Control.MaxLength = value; } }
+        public string PlaceholderText { get; set; }
+        public int CaretIndex { get { return Control.SelectionStart; } set { Control.SelectionStart = value; } }
+        public Range<int> Selection { get; set; }
+        public bool ShowBorder { get; set; }
+        public AutoSelectMode AutoSelectMode { get; set; }
+        public bool AlwaysShowSelection { get; set; }
+        public void SelectAll() => Control.SelectAll();
+        public int GetCharacterIndex(PointF location) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Raises ValueChanged when the user moves it and when code sets a different value; values
+    /// outside the range are clamped to it.
+    /// </summary>
+    public class SliderHandler : ControlHandler<swf.TrackBar, Slider, Slider.ICallback>, Slider.IHandler
+    {
+        protected override swf.TrackBar CreateControl()
+        {
+            var slider = new swf.TrackBar { TickStyle = swf.TickStyle.None };
+            slider.ValueChanged += (sender, e) => Callback.OnValueChanged(Widget, EventArgs.Empty);
+            return slider;
+        }
+
+        public int MinValue { get { return Control.Minimum; } set { Control.Minimum = value; } }
+        public int MaxValue { get { return Control.Maximum; } set { Control.Maximum = value; } }
+        public int Value { get { return Control.Value; } set { Control.Value = Math.Max(Control.Minimum, Math.Min(Control.Maximum, value)); } }
+        public int TickFrequency { get { return Control.TickFrequency; } set { Control.TickFrequency = value; } }
+        public bool SnapToTick { get; set; }
+        public Orientation Orientation { get; set; }
+    }
+
+    /// <summary>
+    /// Two arrow buttons, one above the other, raising Step up or down.
+    /// </summary>
+    public class StepperHandler : ControlHandler<swf.TableLayoutPanel, Stepper, Stepper.ICallback>, Stepper.IHandler
+    {
+        protected override swf.TableLayoutPanel CreateControl()
+        {
+            var panel = new swf.TableLayoutPanel { ColumnCount = 1, RowCount = 2, Size = new sd.Size(25, 45) };
+            panel.ColumnStyles.Add(new swf.ColumnStyle(swf.SizeType.Percent, 100));
+            panel.RowStyles.Add(new swf.RowStyle(swf.SizeType.Percent, 50));
+            panel.RowStyles.Add(new swf.RowStyle(swf.SizeType.Percent, 50));
+            panel.Controls.Add(Arrow("\u25B2", StepperDirection.Up), 0, 0);
+            panel.Controls.Add(Arrow("\u25BC", StepperDirection.Down), 0, 1);
+            return panel;
+        }
+
+        swf.Button Arrow(string text, StepperDirection direction)
+        {
+            var button = new swf.Button { Text = text, Dock = swf.DockStyle.Fill, Margin = new swf.Padding(0) };
+            button.Click += (sender, e) => Callback.OnStep(Widget, new StepperEventArgs(direction));
+            return button;
+        }
+
+        public StepperValidDirections ValidDirection { get; set; }
+    }
+
     public class DrawableHandler : PanelHandler<swf.Panel, Drawable, Drawable.ICallback>, Drawable.IHandler
     {
         protected override swf.Panel CreateControl()

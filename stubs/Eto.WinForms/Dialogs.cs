@@ -1,5 +1,7 @@
 // Stand-in for the Eto.Forms platform on Mono's Windows Forms: message boxes and the about box.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Eto.Drawing;
 using Eto.Forms;
 using swf = System.Windows.Forms;
@@ -64,5 +66,58 @@ namespace Eto.WinForms
             swf.MessageBox.Show(Platform.Native(parent), text, Title ?? ProgramName);
             return DialogResult.Ok;
         }
+    }
+}
+
+namespace Eto.WinForms
+{
+    public abstract class FileDialogHandler<TControl, TWidget> : WidgetHandler<TControl, TWidget, Widget.ICallback>
+        where TControl : swf.FileDialog
+        where TWidget : FileDialog
+    {
+        readonly List<FileFilter> filters = new List<FileFilter>();
+
+        public void InsertFilter(int index, FileFilter filter)
+        {
+            filters.Insert(index, filter);
+            UpdateFilters();
+        }
+
+        public void RemoveFilter(int index)
+        {
+            filters.RemoveAt(index);
+            UpdateFilters();
+        }
+
+        public void ClearFilters()
+        {
+            filters.Clear();
+            UpdateFilters();
+        }
+
+        // For example "CM-2000|*.rdr".
+        void UpdateFilters() => Control.Filter = string.Join("|", filters.Select(f => f.Name + "|" + string.Join(";", f.Extensions.Select(e => "*" + e))));
+
+        public string FileName { get { return Control.FileName; } set { Control.FileName = value; } }
+        public int CurrentFilterIndex { get { return Control.FilterIndex - 1; } set { Control.FilterIndex = value + 1; } }
+        public bool CheckFileExists { get { return Control.CheckFileExists; } set { Control.CheckFileExists = value; } }
+        public string Title { get { return Control.Title; } set { Control.Title = value; } }
+        public Uri Directory { get { return new Uri(Control.InitialDirectory); } set { Control.InitialDirectory = value.LocalPath; } }
+
+        public DialogResult ShowDialog(Window parent) =>
+            Control.ShowDialog(Platform.Native(parent)) == swf.DialogResult.OK ? DialogResult.Ok : DialogResult.Cancel;
+    }
+
+    public class OpenFileDialogHandler : FileDialogHandler<swf.OpenFileDialog, OpenFileDialog>, OpenFileDialog.IHandler
+    {
+        protected override swf.OpenFileDialog CreateControl() => new swf.OpenFileDialog();
+
+        public bool MultiSelect { get { return Control.Multiselect; } set { Control.Multiselect = value; } }
+        public IEnumerable<string> Filenames => Control.FileNames;
+    }
+
+    public class SaveFileDialogHandler : FileDialogHandler<swf.SaveFileDialog, SaveFileDialog>, SaveFileDialog.IHandler
+    {
+        protected override swf.SaveFileDialog CreateControl() => new swf.SaveFileDialog();
     }
 }

@@ -71,9 +71,16 @@ namespace Eto.WinForms
     {
         List<RadioMenuItemHandler> group;
 
+        public RadioMenuItemHandler()
+        {
+            group = new List<RadioMenuItemHandler> { this };
+        }
+
         public void Create(RadioMenuItem controller)
         {
-            group = (controller?.Handler as RadioMenuItemHandler)?.group ?? new List<RadioMenuItemHandler>();
+            var first = controller?.Handler as RadioMenuItemHandler;
+            if (first == null) return;
+            group = first.group;
             group.Add(this);
         }
 

@@ -33,6 +33,12 @@ namespace Eto.WinForms
             Add<ButtonToolItem.IHandler>(() => new ButtonToolItemHandler());
             Add<MessageBox.IHandler>(() => new MessageBoxHandler());
             Add<AboutDialog.IHandler>(() => new AboutDialogHandler());
+            Add<RadioButton.IHandler>(() => new RadioButtonHandler());
+            Add<TextBox.IHandler>(() => new TextBoxHandler());
+            Add<Slider.IHandler>(() => new SliderHandler());
+            Add<Stepper.IHandler>(() => new StepperHandler());
+            Add<OpenFileDialog.IHandler>(() => new OpenFileDialogHandler());
+            Add<SaveFileDialog.IHandler>(() => new SaveFileDialogHandler());
         }
 
         internal static swf.Control Native(Control control) => control?.ControlObject as swf.Control;
@@ -65,6 +71,12 @@ namespace Eto.WinForms
 
         public void Run()
         {
+            // An exception out of an event handler is reported, and the program goes on.
+            swf.Application.ThreadException += (sender, e) =>
+            {
+                Console.Error.WriteLine(e.Exception);
+                Callback.OnUnhandledException(Widget, new UnhandledExceptionEventArgs(e.Exception, false));
+            };
             Callback.OnInitialized(Widget, EventArgs.Empty);
             swf.Application.Run(Platform.Native(Widget.MainForm) as swf.Form);
         }
@@ -203,6 +215,7 @@ namespace Eto.WinForms
                 content = value;
                 Host.Controls.Clear();
                 if (value != null) Host.Controls.Add(Platform.Native(value));
+                Host.Invalidate(true);
             }
         }
 
