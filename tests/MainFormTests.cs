@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Reflection;
+using CM2KComms;
 using Eto.Forms;
 using Xunit;
+using swf = System.Windows.Forms;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -9,7 +12,13 @@ namespace CM2KProgrammer.Tests
     public class MainFormTests
     {
         // One Eto application per process, on the platform that Program starts.
-        static readonly Application App = Application.Instance ?? new Application(Eto.Platforms.WinForms);
+        internal static readonly Application App = Application.Instance ?? new Application(Eto.Platforms.WinForms);
+
+        internal static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        static RadioMenuItem DeviceItem(MainForm form, int index) =>
+            (RadioMenuItem)((ButtonMenuItem)form.Menu.Items[1]).Items[index];
 
         [Fact]
         public void StartBuildsTheMainWindowWithItsMenusAndToolbar()
@@ -31,6 +40,62 @@ namespace CM2KProgrammer.Tests
             Assert.Equal(new[] { "New", "Open", "Save", "Read Module", "Write Module", "Test Module" }, tools.Select(t => t.Text));
             Assert.Equal(new[] { true, true, true, false, false, false }, tools.Select(t => t.Enabled));
             Assert.All(tools, t => Assert.NotNull(t.Image));
+        }
+
+        [Fact]
+        public void ChoosingADeviceBuildsItsPanelsWithItsDefaults()
+        {
+            var form = new MainForm();
+            DeviceItem(form, 1).PerformClick();
+
+            var config = Field<CM2000>(form, "activeConfiguration");
+            Assert.Equal(Device.RDR2100, config.Device);
+            Assert.True(DeviceItem(form, 1).Checked);
+            Assert.False(DeviceItem(form, 0).Checked);
+            Assert.Equal(2, Field<GroupStack>(form, "gyroSource").Selected.Position);
+            Assert.Equal("120 Degrees", Field<GroupStack>(form, "antSweep").Selected.Text);
+            Assert.Equal(50, Field<Adjuster>(form, "refGain").Value);
+            Assert.Equal(0, Field<Adjuster>(form, "rollNull").Value);
+            Assert.False(Field<bool>(form, "dataChanged"));
+
+            DeviceItem(form, 0).PerformClick();
+            Assert.Equal(Device.RDR2000, Field<CM2000>(form, "activeConfiguration").Device);
+            Assert.Equal(new[] { "90 Degrees", "100 Degrees" }, Field<RadioButton[]>(Field<GroupStack>(form, "antSweep"), "m_buttons").Select(b => b.Text));
+            Assert.False(DeviceItem(form, 1).Checked);
+        }
+
+        [Fact]
+        public void EditsReachTheConfigurationThatSaveWrites()
+        {
+            var form = new MainForm();
+            DeviceItem(form, 2).PerformClick();
+
+            Field<Slider>(Field<Adjuster>(form, "trip1"), "slider").Value = 321;
+            Assert.True(Field<bool>(form, "dataChanged"));
+            Assert.Contains("\r\n4 141\r\n", Field<CM2000>(form, "activeConfiguration").GetFile());
+
+            form = new MainForm();
+            DeviceItem(form, 1).PerformClick();
+            var top = Field<RadioButton[]>(Field<GroupStack>(form, "connPos"), "m_buttons")[0];
+            ((swf.RadioButton)top.ControlObject).PerformClick();
+            Assert.True(Field<bool>(form, "dataChanged"));
+            var saved = new CM2000();
+            saved.LoadFile(Field<CM2000>(form, "activeConfiguration").GetFile());
+            Assert.Equal(ConnectorPosition.Top, saved.RDR_ConnectorPosition);
+        }
+
+        [Fact]
+        public void DataThatFailsTheChecksIsNotTaken()
+        {
+            var form = new MainForm();
+            DeviceItem(form, 2).PerformClick();
+            var before = Field<CM2000>(form, "activeConfiguration");
+
+            var newDevice = typeof(MainForm).GetMethod("newDevice", BindingFlags.NonPublic | BindingFlags.Instance);
+            var error = Assert.Throws<TargetInvocationException>(() => newDevice.Invoke(form, new object[] { Device.RDR2000, null, "not a configuration" }));
+            Assert.Equal("Chip 1 or Chip 2 has an invalid length", error.InnerException.Message);
+            Assert.Same(before, Field<CM2000>(form, "activeConfiguration"));
+            Assert.True(DeviceItem(form, 2).Checked);
         }
     }
 }

@@ -111,6 +111,7 @@ namespace CM2KProgrammer
 				curvalue -= step;
 			}
 			UpdateValue();
+			OnValueChanged?.Invoke(this, curvalue);
 		}
 
 		private void sliderValueChanged(object sender, EventArgs e)
@@ -141,9 +142,11 @@ namespace CM2KProgrammer
 			{
 				CodeChangedValue = true;
 
-				// A value set in code moves the slider, and the slider then raises the change
-				// event through sliderValueChanged. A value outside min..max is not clamped here.
+				// A value set in code moves the slider without raising OnValueChanged. The flag is
+				// cleared here too, since a slider that does not move raises no change event. A value
+				// outside min..max is not clamped here.
 				slider.Value = (int)(((curvalue - min) / (max - min)) * slidermax);
+				CodeChangedValue = false;
 			}
 			else
 			{

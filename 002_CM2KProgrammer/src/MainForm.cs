@@ -404,15 +404,17 @@ namespace CM2KProgrammer
         {
             if (data != null || filedata != null)
             {
-                this.activeConfiguration = new CM2000();
+                // Data that fails the checks throws before it replaces the configuration.
+                var loaded = new CM2000();
                 if (data != null)
                 {
-                    this.activeConfiguration.LoadBytes(data);
+                    loaded.LoadBytes(data);
                 }
                 else
                 {
-                    this.activeConfiguration.LoadFile(filedata);
+                    loaded.LoadFile(filedata);
                 }
+                this.activeConfiguration = loaded;
                 
                 // Syncs the Device radio group to whatever device the loaded data names. The radio
                 // commands share one controller, so checking one unchecks the others.
@@ -820,8 +822,7 @@ namespace CM2KProgrammer
         }
 
         /// <summary>
-        /// Setting Values in UpdateFields can fire this event as well. newDevice clears the flag
-        /// again only on the load path.
+        /// A slider move or a stepper click raises this; setting Values in UpdateFields does not.
         /// </summary>
         private void Adjuster_OnValueChanged(object sender, double e)
         {
