@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CM2KComms;
@@ -9,8 +11,23 @@ using swf = System.Windows.Forms;
 
 namespace CM2KProgrammer.Tests
 {
-    public class MainFormTests
+    public class MainFormTests : IDisposable
     {
+        readonly List<MainForm> forms = new List<MainForm>();
+
+        MainForm NewForm()
+        {
+            var form = new MainForm();
+            forms.Add(form);
+            return form;
+        }
+
+        // Each form's cable detection ends with its test, leaving the cable stand-in to CommsTests.
+        public void Dispose()
+        {
+            foreach (var form in forms) Field<CM2KComms.CM2KComms>(form, "comms").Autodetect = false;
+        }
+
         // One Eto application per process, on the platform that Program starts.
         internal static readonly Application App = Application.Instance ?? new Application(Eto.Platforms.WinForms);
 
@@ -23,7 +40,7 @@ namespace CM2KProgrammer.Tests
         [Fact]
         public void StartBuildsTheMainWindowWithItsMenusAndToolbar()
         {
-            var form = new MainForm();
+            var form = NewForm();
 
             Assert.Equal("CM-2000 Programmer v1.5 - No cable detected", form.Title);
             var menus = form.Menu.Items.Cast<ButtonMenuItem>().ToList();
@@ -45,7 +62,7 @@ namespace CM2KProgrammer.Tests
         [Fact]
         public void ChoosingADeviceBuildsItsPanelsWithItsDefaults()
         {
-            var form = new MainForm();
+            var form = NewForm();
             DeviceItem(form, 1).PerformClick();
 
             var config = Field<CM2000>(form, "activeConfiguration");
@@ -67,14 +84,14 @@ namespace CM2KProgrammer.Tests
         [Fact]
         public void EditsReachTheConfigurationThatSaveWrites()
         {
-            var form = new MainForm();
+            var form = NewForm();
             DeviceItem(form, 2).PerformClick();
 
             Field<Slider>(Field<Adjuster>(form, "trip1"), "slider").Value = 321;
             Assert.True(Field<bool>(form, "dataChanged"));
             Assert.Contains("\r\n4 141\r\n", Field<CM2000>(form, "activeConfiguration").GetFile());
 
-            form = new MainForm();
+            form = NewForm();
             DeviceItem(form, 1).PerformClick();
             var top = Field<RadioButton[]>(Field<GroupStack>(form, "connPos"), "m_buttons")[0];
             ((swf.RadioButton)top.ControlObject).PerformClick();
@@ -87,7 +104,7 @@ namespace CM2KProgrammer.Tests
         [Fact]
         public void DataThatFailsTheChecksIsNotTaken()
         {
-            var form = new MainForm();
+            var form = NewForm();
             DeviceItem(form, 2).PerformClick();
             var before = Field<CM2000>(form, "activeConfiguration");
 

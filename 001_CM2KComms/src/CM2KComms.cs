@@ -244,7 +244,8 @@ namespace CM2KComms
                 portError = false;
             }
 
-            if (Autodetect && !foundPort)
+            // A port set by name leaves ports holding it until its probe fails.
+            if ((Autodetect || ports != null) && !foundPort)
             {
                 if (ports == null)
                 {
@@ -257,7 +258,7 @@ namespace CM2KComms
                             List<string> filteredPorts = new List<string>();
                             foreach (string port in ports)
                             {
-                                if (port.Contains("usb"))
+                                if (port.IndexOf("usb", StringComparison.OrdinalIgnoreCase) >= 0)
                                 {
                                     filteredPorts.Add(port);
                                 }
