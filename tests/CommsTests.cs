@@ -28,7 +28,7 @@ namespace CM2KProgrammer.Tests
 
         public void Dispose()
         {
-            process.Kill();
+            if (!process.HasExited) process.Kill();
             process.WaitForExit();
             File.Delete(image);
             File.Delete(PortName);
@@ -110,6 +110,24 @@ namespace CM2KProgrammer.Tests
                 Assert.Equal("Error writing: ER no buffer\r\n", Assert.Throws<Exception>(() => comms.WriteModule()).Message);
                 Assert.Equal("Error transferring buffer: ER payload is not 512 bytes\r\n",
                     Assert.Throws<Exception>(() => comms.DownloadBuffer(new byte[10])).Message);
+            }
+        }
+
+        [Fact]
+        public void ACableThatGoesAwayIsReportedLost()
+        {
+            using (var cable = new Cable())
+            using (var comms = new CM2KComms.CM2KComms())
+            {
+                var lost = false;
+                comms.onLostCable += (sender, e) => lost = true;
+                comms.Port = Cable.PortName;
+                WaitFor(() => comms.ModuleConnected);
+
+                cable.Dispose();
+                Assert.Throws<Exception>(() => comms.ReadModule());
+                WaitFor(() => lost);
+                Assert.False(comms.CableOnline);
             }
         }
 

@@ -166,22 +166,22 @@ namespace CM2KComms
 
             Console.WriteLine("Send: " + command.Replace("\r", string.Empty).Replace("\n", string.Empty));
 
-            // Draining leftover bytes before clearing keeps a stale reply from being taken as the
-            // answer to this command.
-            ReadData();
-            recvdata.Clear();
-            // The poll timer starts before the write so that bytes arriving at once are collected.
-            rxTimer.Start();
-
             try
             {
+                // Draining leftover bytes before clearing keeps a stale reply from being taken as the
+                // answer to this command.
+                ReadData();
+                recvdata.Clear();
+                // The poll timer starts before the write so that bytes arriving at once are collected.
+                rxTimer.Start();
+
                 serialPort.Write(command);
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                // A failed write is only flagged here; the next detect tick runs the lost-cable
-                // reset on the timer thread.
+                // A failed drain or write is only flagged here; the next detect tick runs the
+                // lost-cable reset on the timer thread.
                 this.portError = true;
                 rxTimer.Stop();
                 return "";
