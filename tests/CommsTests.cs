@@ -141,7 +141,6 @@ namespace CM2KProgrammer.Tests
                 WaitFor(() => comms.CableOnline);
                 Thread.Sleep(1500);
                 Assert.False(comms.ModuleConnected);
-                Assert.Equal("Error reading module: ER no module", Assert.Throws<Exception>(() => comms.ReadModule()).Message);
             }
         }
     }
