@@ -26,6 +26,9 @@ namespace CM2KProgrammer.Tests
             Assert.True(process.StandardOutput.ReadLineAsync().Wait(10000));
         }
 
+        // The cable stops answering, though its port stays open.
+        public void Pause() => Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+
         public void Dispose()
         {
             if (!process.HasExited) process.Kill();
@@ -74,6 +77,10 @@ namespace CM2KProgrammer.Tests
                 read.LoadBytes(comms.ReadModule());
                 Assert.Equal(Device.KRA405B, read.Device);
                 Assert.Equal(1500, read.KRA_TripPoint3);
+
+                // Naming the port that autodetection opened probes it again.
+                comms.Port = Cable.PortName;
+                WaitFor(() => comms.ModuleConnected);
             }
         }
 
@@ -128,6 +135,30 @@ namespace CM2KProgrammer.Tests
                 Assert.Throws<Exception>(() => comms.ReadModule());
                 WaitFor(() => lost);
                 Assert.False(comms.CableOnline);
+            }
+        }
+
+        [Fact]
+        public void DisposeEndsACommandStillWaitingAndStopsDetection()
+        {
+            using (var cable = new Cable())
+            {
+                var comms = new CM2KComms.CM2KComms();
+                comms.Autodetect = true;
+                WaitFor(() => comms.ModuleConnected);
+                cable.Pause();
+                string reply = null;
+                var waiting = new Thread(() => reply = comms.SendCommand("01", 1000)) { IsBackground = true };
+                waiting.Start();
+                Thread.Sleep(300);
+
+                var probes = 0;
+                comms.onTestPort += (sender, port) => probes++;
+                comms.Dispose();
+                Assert.True(waiting.Join(5000));
+                Assert.Equal("", reply);
+                Thread.Sleep(2000);
+                Assert.Equal(0, probes);
             }
         }
 

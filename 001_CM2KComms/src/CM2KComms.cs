@@ -15,7 +15,8 @@ namespace CM2KComms
         private SerialPort serialPort;
         private Timer rxTimer;
         private List<byte> recvdata;
-        private int emptyreads;
+        private volatile int emptyreads;
+        private int detecting;
         private Timer detectTimer;
         private bool portError;
         private bool foundPort = false;
@@ -39,8 +40,15 @@ namespace CM2KComms
             set 
             {
                 // Setting a port turns off autodetect and probes only that port, so a failed probe
-                // resets ports to null and nothing retries it.
+                // resets ports to null and nothing retries it. A port already open, such as one
+                // autodetect found, is closed and the cable and module are looked for again.
                 this.Autodetect = false;
+                if (serialPort.IsOpen)
+                {
+                    serialPort.Close();
+                }
+                foundPort = false;
+                foundModule = false;
                 this.ports = new string[] { value };
                 // nextPort increments before indexing, so -1 makes it open the first entry.
                 this.currentPort = -1;
@@ -171,7 +179,10 @@ namespace CM2KComms
                 // Draining leftover bytes before clearing keeps a stale reply from being taken as the
                 // answer to this command.
                 ReadData();
-                recvdata.Clear();
+                lock (recvdata)
+                {
+                    recvdata.Clear();
+                }
                 // The poll timer starts before the write so that bytes arriving at once are collected.
                 rxTimer.Start();
 
@@ -192,7 +203,7 @@ namespace CM2KComms
             {
                 // A reply is complete once it contains "\r\n"; on timeout, whatever arrived is
                 // returned, which may be empty.
-                if((this.recvdata.Count > 1) && Encoding.ASCII.GetString(this.recvdata.ToArray()).Contains("\r\n"))
+                if((this.recvdata.Count > 1) && Encoding.ASCII.GetString(Received()).Contains("\r\n"))
                 {
                     break;
                 }
@@ -201,7 +212,19 @@ namespace CM2KComms
 
             rxTimer.Stop();
 
-            return Encoding.ASCII.GetString(this.recvdata.ToArray(), 0, this.recvdata.Count);
+            return Encoding.ASCII.GetString(Received());
+        }
+
+        /// <summary>
+        /// A copy of the bytes received so far. The poll timer's thread adds to them, so both sides
+        /// hold the same lock.
+        /// </summary>
+        private byte[] Received()
+        {
+            lock (recvdata)
+            {
+                return recvdata.ToArray();
+            }
         }
 
         private int currentPort = -1;
@@ -308,11 +331,12 @@ namespace CM2KComms
             }
 
             // Runs on every tick once the cable is found, until a module answers; each try can
-            // block up to the 500 ms timeout.
-            if (foundPort && !foundModule)
+            // block up to the 500 ms timeout, so a tick that comes while one still waits skips it.
+            if (foundPort && !foundModule && System.Threading.Interlocked.Exchange(ref detecting, 1) == 0)
             {
                 string detectCommand = GetCommand(Commands.CMD_Detect);
                 string result = SendCommand(detectCommand, 500);
+                detecting = 0;
 
                 if (result.StartsWith(detectCommand))
                 {
@@ -396,7 +420,10 @@ namespace CM2KComms
                 {
                     Console.WriteLine("Recv: " + dataReceived);
                 }
-                recvdata.AddRange(tmpData);
+                lock (recvdata)
+                {
+                    recvdata.AddRange(tmpData);
+                }
                 return true;
             }
             return false;
@@ -407,9 +434,19 @@ namespace CM2KComms
             // Stopping during the read keeps ticks from overlapping, since AutoReset is false and
             // the timer restarts only afterward.
             rxTimer.Stop();
-            if (!ReadData())
+            try
             {
-                // Only empty polls count toward the SendCommand timeout.
+                if (!ReadData())
+                {
+                    // Only empty polls count toward the SendCommand timeout.
+                    this.emptyreads++;
+                }
+            }
+            catch (Exception)
+            {
+                // A port that is closed or gone counts as an empty poll, so SendCommand still
+                // times out, and is flagged like a failed write.
+                this.portError = true;
                 this.emptyreads++;
             }
             rxTimer.Start();
@@ -417,10 +454,14 @@ namespace CM2KComms
 
         public void Dispose()
         {
+            // The detect timer goes first, so no tick reopens the port. The poll timer is left to
+            // let a command that is still waiting time out.
+            detectTimer.Dispose();
             if (serialPort.IsOpen)
             {
                 serialPort.Close();
             }
+            serialPort.Dispose();
         }
 
         /// <summary>
