@@ -155,11 +155,11 @@ namespace CM2KProgrammer.Tests
             rdr.RDR_PitchGain = 2000;
             rdr.RDR_RollGain = -1;
             rdr.RDR_AnalogPitchOffset = 40;
-            rdr.RDR_PitchNull = -32;
-            Assert.Equal(1023, rdr.RDR_PitchGain);
+            rdr.RDR_PitchNull = 32;
+            Assert.Equal(100, rdr.RDR_PitchGain);
             Assert.Equal(0, rdr.RDR_RollGain);
             Assert.Equal(32, rdr.RDR_AnalogPitchOffset);
-            Assert.Equal(-31.75, rdr.RDR_PitchNull);
+            Assert.Equal(31.75, rdr.RDR_PitchNull);
         }
 
         [Fact]

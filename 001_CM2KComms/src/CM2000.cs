@@ -301,25 +301,25 @@ namespace CM2KComms
 		/// </summary>
 		private void RDRLimits()
 		{
-			if (RDR_RefGain > 1023)
+			if (RDR_RefGain > 100)
 			{
-				RDR_RefGain = 1023;
+				RDR_RefGain = 100;
 			}
 			if (RDR_RefGain < 0)
 			{
 				RDR_RefGain = 0;
 			}
-			if (RDR_PitchGain > 1023)
+			if (RDR_PitchGain > 100)
 			{
-				RDR_PitchGain = 1023;
+				RDR_PitchGain = 100;
 			}
 			if (RDR_PitchGain < 0)
 			{
 				RDR_PitchGain = 0;
 			}
-			if (RDR_RollGain > 1023)
+			if (RDR_RollGain > 100)
 			{
-				RDR_RollGain = 1023;
+				RDR_RollGain = 100;
 			}
 			if (RDR_RollGain < 0)
 			{
@@ -357,21 +357,21 @@ namespace CM2KComms
 			{
 				RDR_DigitalRollOffset = -31.75;
 			}
-			if (RDR_RollNull > 32)
+			if (RDR_RollNull > 31.75)
 			{
-				RDR_RollNull = 32;
+				RDR_RollNull = 31.75;
 			}
-			if (RDR_RollNull < -31.75)
+			if (RDR_RollNull < -32)
 			{
-				RDR_RollNull = -31.75;
+				RDR_RollNull = -32;
 			}
-			if (RDR_PitchNull > 32)
+			if (RDR_PitchNull > 31.75)
 			{
-				RDR_PitchNull = 32;
+				RDR_PitchNull = 31.75;
 			}
-			if (RDR_PitchNull < -31.75)
+			if (RDR_PitchNull < -32)
 			{
-				RDR_PitchNull = -31.75;
+				RDR_PitchNull = -32;
 			}
 			// An RDR2000 has no 120-degree sweep, so that choice drops to 100. The field is
 			// written directly to avoid re-entering the setter.
@@ -728,12 +728,11 @@ namespace CM2KComms
 			result[3] = (ushort) Math.Round(RDR_PitchGain / 100.0 * 1024, 0);
 			result[4] = (ushort) Math.Round(RDR_RollGain / 100.0 * 1024, 0);
 
-			// Inside the clamp range the value lies between 0 and 255. The signed cast wraps
-			// values above 127, and the byte cast restores the original 8 bits.
-			byte analogPitch = (byte) (sbyte) Math.Round(RDR_AnalogPitchOffset * -4.0 + 128, 0);
-			byte analogRoll = (byte) (sbyte) Math.Round(RDR_AnalogRollOffset * -4.0 + 128, 0);
-			byte digitalPitch = (byte) (sbyte) Math.Round(RDR_DigitalPitchOffset * -4.0 + 128, 0);
-			byte digitalRoll = (byte) (sbyte) Math.Round(RDR_DigitalRollOffset * -4.0 + 128, 0);
+			// Inside the clamp range the value lies between 0 and 255, so it fits a byte as it is.
+			byte analogPitch = (byte) Math.Round(RDR_AnalogPitchOffset * -4.0 + 128, 0);
+			byte analogRoll = (byte) Math.Round(RDR_AnalogRollOffset * -4.0 + 128, 0);
+			byte digitalPitch = (byte) Math.Round(RDR_DigitalPitchOffset * -4.0 + 128, 0);
+			byte digitalRoll = (byte) Math.Round(RDR_DigitalRollOffset * -4.0 + 128, 0);
 			result[5] = analogPitch;
 			result[6] = analogRoll;
 			result[7] = digitalPitch;
