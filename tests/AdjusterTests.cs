@@ -42,6 +42,11 @@ namespace CM2KProgrammer.Tests
             slider.Value = 10;
             Assert.Equal(5, adjuster.Value);
             Assert.Equal(new[] { 3.5, 4, 3.5, 3, 5 }, changes);
+
+            // The stepper stops at the ends of the range.
+            adjuster.Value = 10;
+            ((swf.Button)arrows[0]).PerformClick();
+            Assert.Equal(10, adjuster.Value);
         }
 
         [Fact]

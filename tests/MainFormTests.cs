@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using CM2KComms;
+using Eto;
 using Eto.Forms;
 using Xunit;
 using swf = System.Windows.Forms;
@@ -36,6 +38,18 @@ namespace CM2KProgrammer.Tests
 
         static RadioMenuItem DeviceItem(MainForm form, int index) =>
             (RadioMenuItem)((ButtonMenuItem)form.Menu.Items[1]).Items[index];
+
+        static MenuItem FileItem(MainForm form, int index) => ((ButtonMenuItem)form.Menu.Items[0]).Items[index];
+
+        // The program's boxes and file dialogs are answered by User instead of a person.
+        public MainFormTests()
+        {
+            Eto.Platform.Instance.Add<MessageBox.IHandler>(() => new User());
+            Eto.Platform.Instance.Add<OpenFileDialog.IHandler>(() => new User());
+            Eto.Platform.Instance.Add<SaveFileDialog.IHandler>(() => new User());
+            User.Said.Clear();
+            User.Answer = DialogResult.Ok;
+        }
 
         [Fact]
         public void StartBuildsTheMainWindowWithItsMenusAndToolbar()
@@ -102,6 +116,54 @@ namespace CM2KProgrammer.Tests
         }
 
         [Fact]
+        public void SaveOpenAndNewGoThroughTheirCommands()
+        {
+            var form = NewForm();
+            User.File = Path.GetTempFileName();
+            FileItem(form, 2).PerformClick();
+            Assert.Equal(256, File.ReadAllLines(User.File).Length);
+
+            DeviceItem(form, 2).PerformClick();
+            var trip1 = Field<Adjuster>(form, "trip1");
+            Field<Slider>(trip1, "slider").Value = 321;
+            FileItem(form, 2).PerformClick();
+            Assert.False(Field<bool>(form, "dataChanged"));
+            FileItem(form, 0).PerformClick();
+            Assert.Equal(200, Field<Adjuster>(form, "trip1").Value);
+            FileItem(form, 1).PerformClick();
+            Assert.Equal(321, Field<Adjuster>(form, "trip1").Value);
+            Assert.Empty(User.Said);
+
+            File.WriteAllText(User.File, "not a configuration");
+            FileItem(form, 1).PerformClick();
+            Assert.Equal(new[] { "Chip 1 or Chip 2 has an invalid length" }, User.Said);
+            Assert.Equal(321, Field<CM2000>(form, "activeConfiguration").KRA_TripPoint1);
+            File.Delete(User.File);
+        }
+
+        [Fact]
+        public void UnsavedChangesAreAskedAboutOnce()
+        {
+            var form = NewForm();
+            DeviceItem(form, 2).PerformClick();
+            Field<Slider>(Field<Adjuster>(form, "trip2"), "slider").Value = 1000;
+
+            User.Answer = DialogResult.Cancel;
+            DeviceItem(form, 0).PerformClick();
+            Assert.Equal(Device.KRA405B, Field<CM2000>(form, "activeConfiguration").Device);
+            Assert.True(DeviceItem(form, 2).Checked);
+            Assert.False(DeviceItem(form, 0).Checked);
+            Assert.Equal(1000, Field<CM2000>(form, "activeConfiguration").KRA_TripPoint2);
+
+            User.Answer = DialogResult.Ok;
+            FileItem(form, 0).PerformClick();
+            Assert.Equal(500, Field<CM2000>(form, "activeConfiguration").KRA_TripPoint2);
+            DeviceItem(form, 0).PerformClick();
+            Assert.Equal(Device.RDR2000, Field<CM2000>(form, "activeConfiguration").Device);
+            Assert.Equal(new[] { "Changes made to configuration, abandon?", "Changes made to configuration, abandon?" }, User.Said);
+        }
+
+        [Fact]
         public void DataThatFailsTheChecksIsNotTaken()
         {
             var form = NewForm();
@@ -114,5 +176,40 @@ namespace CM2KProgrammer.Tests
             Assert.Same(before, Field<CM2000>(form, "activeConfiguration"));
             Assert.True(DeviceItem(form, 2).Checked);
         }
+    }
+
+    /// <summary>
+    /// Takes the user's place at the program's message boxes and file dialogs: it keeps what each
+    /// box said and answers with Answer, and each dialog picks File.
+    /// </summary>
+    class User : WidgetHandler<Widget>, MessageBox.IHandler, OpenFileDialog.IHandler, SaveFileDialog.IHandler
+    {
+        public static readonly List<string> Said = new List<string>();
+        public static DialogResult Answer;
+        public static string File;
+
+        public string Text { get; set; }
+        public string Caption { get; set; }
+        public MessageBoxType Type { get; set; }
+        public MessageBoxButtons Buttons { get; set; }
+        public MessageBoxDefaultButton DefaultButton { get; set; }
+
+        public DialogResult ShowDialog(Control parent)
+        {
+            Said.Add(Text);
+            return Answer;
+        }
+
+        public string FileName { get { return File; } set { } }
+        public IEnumerable<string> Filenames => new[] { File };
+        public bool MultiSelect { get; set; }
+        public int CurrentFilterIndex { get; set; }
+        public bool CheckFileExists { get; set; }
+        public string Title { get; set; }
+        public Uri Directory { get; set; }
+        public void InsertFilter(int index, FileFilter filter) { }
+        public void RemoveFilter(int index) { }
+        public void ClearFilters() { }
+        public DialogResult ShowDialog(Window parent) => DialogResult.Ok;
     }
 }

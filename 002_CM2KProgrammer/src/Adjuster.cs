@@ -103,12 +103,12 @@ namespace CM2KProgrammer
 		{
 			if (e.Direction == StepperDirection.Up)
 			{
-				// The stepper can move curvalue past min or max, because nothing limits it here.
-				curvalue += step;
+				// The stepper stops at min and max.
+				curvalue = Math.Min(curvalue + step, max);
 			}
 			else
 			{
-				curvalue -= step;
+				curvalue = Math.Max(curvalue - step, min);
 			}
 			UpdateValue();
 			OnValueChanged?.Invoke(this, curvalue);

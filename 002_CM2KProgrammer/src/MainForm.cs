@@ -197,10 +197,17 @@ namespace CM2KProgrammer
                 if (System.IO.File.Exists(dialog.FileName))
                 {
                     LastDirectory = System.IO.Path.GetDirectoryName(dialog.FileName);
-                    var serialized = System.IO.File.ReadAllText(dialog.FileName);
+                    try
+                    {
+                        var serialized = System.IO.File.ReadAllText(dialog.FileName);
 
-                    // RDR2000 here is a placeholder. The file contents set the actual device.
-                    newDevice(Device.RDR2000, filedata: serialized);
+                        // RDR2000 here is a placeholder. The file contents set the actual device.
+                        newDevice(Device.RDR2000, filedata: serialized);
+                    }
+                    catch (Exception err)
+                    {
+                        MessageBox.Show(err.Message, "Error opening file", MessageBoxType.Error);
+                    }
                 }
             }
         }
@@ -219,6 +226,7 @@ namespace CM2KProgrammer
             activeConfiguration.SetDefaults();
             this.UpdateDevice();
             this.UpdateFields();
+            dataChanged = false;
         }
 
         /// <summary>
@@ -353,6 +361,11 @@ namespace CM2KProgrammer
         /// </summary>
         private void UpdateModel()
         {
+            // Before a device is chosen there are no panels to copy from.
+            if (refGain == null)
+            {
+                return;
+            }
             if (activeConfiguration.Device == Device.RDR2000 || activeConfiguration.Device == Device.RDR2100)
             {
                 // Each radio position index is cast straight to the enum, so the option order in
@@ -538,8 +551,9 @@ namespace CM2KProgrammer
             analogRollOffset = new Adjuster("Analog Roll Offset", $"°", -31.75, 32, 0.25, 120);
             digitalPitchOffset = new Adjuster("Digital Pitch Offset", $"°", -31.75, 32, 0.25, 120);
             digitalRollOffset = new Adjuster("Digital Roll Offset", $"°", -31.75, 32, 0.25, 120);
-            rollNull = new Adjuster("Roll Center", $"°", -31.75, 32, 0.25, 100);
-            pitchNull = new Adjuster("Pitch Center", $"°", -31.75, 32, 0.25, 100);
+            // The centers are a signed byte of quarter degrees, so they span -32 to 31.75.
+            rollNull = new Adjuster("Roll Center", $"°", -32, 31.75, 0.25, 100);
+            pitchNull = new Adjuster("Pitch Center", $"°", -32, 31.75, 0.25, 100);
 
 
 
