@@ -401,13 +401,13 @@ namespace CM2KComms
 			int ctr = 0;
 			foreach (ushort word in configWords)
 			{
-				string line = String.Format("{0} {1}\r\n", ctr.ToString(), word.ToString("x").ToLower());
+				string line = String.Format("{0} {1}\r\n", ctr, word.ToString("x"));
 				sb.Append(line);
 				ctr++;
 			}
 			foreach (ushort word in configWords)
 			{
-				string line = String.Format("{0} {1}\r\n", ctr.ToString(), word.ToString("x").ToLower());
+				string line = String.Format("{0} {1}\r\n", ctr, word.ToString("x"));
 				sb.Append(line);
 				ctr++;
 			}
@@ -669,7 +669,7 @@ namespace CM2KComms
 
 			// The checksum must be computed last, after every word from 1 to 19 is filled, because
 			// it sums those words.
-			result[0] = (ushort) calcChecksum(result);
+			result[0] = calcChecksum(result);
 			return result;
 		}
 
@@ -752,7 +752,7 @@ namespace CM2KComms
 
 			// This runs after words 1 through 19 are written so that the checksum covers their
 			// final values.
-			result[0] = (ushort) calcChecksum(result);
+			result[0] = calcChecksum(result);
 			return result;
 		}
 
@@ -1030,8 +1030,8 @@ namespace CM2KComms
 			for (int idx = 1; idx <= 19; idx++)
 			{
 				ushort val = configWords[idx];
-				checksum += (int) (val & 0x00FF);
-				checksum += (int) ((val & 0xFF00) >> 0x08);
+				checksum += val & 0x00FF;
+				checksum += (val & 0xFF00) >> 8;
 			}
 			checksum &= 0xFF;
 			return (byte) checksum;

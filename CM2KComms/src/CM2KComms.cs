@@ -468,7 +468,7 @@ namespace CM2KComms
         /// The numeric values are the command codes sent as two hex digits, so they must match the
         /// programmer's protocol.
         /// </summary>
-        public enum Commands : int
+        public enum Commands
         {
             CMD_Echo = 0,
             CMD_Detect = 1,

@@ -73,8 +73,8 @@ namespace CM2KProgrammer
 				Height = 45,
 			};
 
-			slider.ValueChanged += new EventHandler<EventArgs>(sliderValueChanged);
-			stepper.Step += new EventHandler<StepperEventArgs>(Stepper_Step);
+			slider.ValueChanged += sliderValueChanged;
+			stepper.Step += Stepper_Step;
 
 			var vstack = new StackLayout();
 			vstack.Orientation = Orientation.Vertical;
@@ -124,7 +124,7 @@ namespace CM2KProgrammer
 				CodeChangedValue = true;
 				// The slider position maps linearly onto the range, rounded to 2 decimals. With
 				// min 0, max 10, step 0.5 there are 20 ticks, so tick 7 gives 3.5.
-				curvalue = Math.Round((((double)slider.Value / (double)slidermax)) * (max - min) + min, 2);
+				curvalue = Math.Round((((double)slider.Value / slidermax)) * (max - min) + min, 2);
 				UpdateValue();
 			}
 			CodeChangedValue = false;
@@ -137,7 +137,7 @@ namespace CM2KProgrammer
 
 		private void UpdateValue()
 		{
-			box.Text = (curvalue).ToString("0.##") + symbol;
+			box.Text = curvalue.ToString("0.##") + symbol;
 			if (!CodeChangedValue)
 			{
 				CodeChangedValue = true;

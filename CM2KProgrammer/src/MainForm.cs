@@ -547,22 +547,22 @@ namespace CM2KProgrammer
             rollGain = new Adjuster("Roll Gain", "%", 0, 100, 0.1, 100);
             // Offsets span -31.75 to 32 degrees in quarter-degree steps, which is 256 steps (63.75
             // / 0.25 = 255 intervals).
-            analogPitchOffset = new Adjuster("Analog Pitch Offset", $"°", -31.75, 32, 0.25, 120);
-            analogRollOffset = new Adjuster("Analog Roll Offset", $"°", -31.75, 32, 0.25, 120);
-            digitalPitchOffset = new Adjuster("Digital Pitch Offset", $"°", -31.75, 32, 0.25, 120);
-            digitalRollOffset = new Adjuster("Digital Roll Offset", $"°", -31.75, 32, 0.25, 120);
+            analogPitchOffset = new Adjuster("Analog Pitch Offset", "°", -31.75, 32, 0.25, 120);
+            analogRollOffset = new Adjuster("Analog Roll Offset", "°", -31.75, 32, 0.25, 120);
+            digitalPitchOffset = new Adjuster("Digital Pitch Offset", "°", -31.75, 32, 0.25, 120);
+            digitalRollOffset = new Adjuster("Digital Roll Offset", "°", -31.75, 32, 0.25, 120);
             // The centers are a signed byte of quarter degrees, so they span -32 to 31.75.
-            rollNull = new Adjuster("Roll Center", $"°", -32, 31.75, 0.25, 100);
-            pitchNull = new Adjuster("Pitch Center", $"°", -32, 31.75, 0.25, 100);
+            rollNull = new Adjuster("Roll Center", "°", -32, 31.75, 0.25, 100);
+            pitchNull = new Adjuster("Pitch Center", "°", -32, 31.75, 0.25, 100);
 
 
 
             // The zero-feet offset stops at 1023 and the trip points at 2500. Both ranges fit the
             // ushort casts in UpdateModel.
-            zeroFeetOffset = new Adjuster("Zero feet Offset", $"Ft", 0, 1023, 1, 120);
-            trip1 = new Adjuster("Trip point 1", $"Ft", 0, 2500, 1, 120);
-            trip2 = new Adjuster("Trip point 2", $"Ft", 0, 2500, 1, 120);
-            trip3 = new Adjuster("Trip point 3", $"Ft", 0, 2500, 1, 120);
+            zeroFeetOffset = new Adjuster("Zero feet Offset", "Ft", 0, 1023, 1, 120);
+            trip1 = new Adjuster("Trip point 1", "Ft", 0, 2500, 1, 120);
+            trip2 = new Adjuster("Trip point 2", "Ft", 0, 2500, 1, 120);
+            trip3 = new Adjuster("Trip point 3", "Ft", 0, 2500, 1, 120);
 
             refGain.OnValueChanged += Adjuster_OnValueChanged;
             pitchGain.OnValueChanged += Adjuster_OnValueChanged;
