@@ -537,11 +537,11 @@ namespace CM2KComms
 					MatchCollection matches = regex.Matches(line);
 					if (matches.Count > 0)
 					{
-						// Get dword number and value
-						int dwordNumber = int.Parse(matches[0].Groups[1].ToString());
+						// Get word number and value
+						int wordNumber = int.Parse(matches[0].Groups[1].ToString());
 						ushort value = ushort.Parse(matches[0].Groups[2].ToString(), System.Globalization.NumberStyles.HexNumber);
-						// Skip any duplicated dwords
-						if (ctr == dwordNumber)
+						// Skip any duplicated words
+						if (ctr == wordNumber)
 						{
 							// Indexes 0 through 127 fill chip 1 and later indexes fill chip 2. Any
 							// index at 256 or beyond also lands in chip 2, which then fails the

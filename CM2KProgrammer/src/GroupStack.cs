@@ -115,16 +115,16 @@ namespace CM2KProgrammer
 		/// </summary>
 		public static StackLayout HeaderStack(string header, params StackLayoutItem[] items)
 		{
-			var hstack = new StackLayout();
+			var itemStack = new StackLayout();
 			foreach (var i in items)
-				hstack.Items.Add(i);
-			hstack.Orientation = Orientation.Vertical;
+				itemStack.Items.Add(i);
+			itemStack.Orientation = Orientation.Vertical;
 
-			var hstack2 = new StackLayout
+			var indentStack = new StackLayout
 			{
 				Items =  {
 					new Divider { Width = 10, Height  = 100 },
-					hstack
+					itemStack
 				},
 				Orientation = Orientation.Horizontal
 			};
@@ -139,7 +139,7 @@ namespace CM2KProgrammer
 				Width = 600,
 				Height = 10
 			});
-			vstack.Items.Add(hstack2);
+			vstack.Items.Add(indentStack);
 			vstack.Orientation = Orientation.Vertical;
 			return vstack;
 		}

@@ -602,7 +602,7 @@ namespace CM2KProgrammer
             if(this.activeConfiguration.Device == Device.RDR2100)
             {
                 //row1
-                var Col1 = new StackLayout()
+                var Row1 = new StackLayout()
                 {
                     Items =
                     {
@@ -619,7 +619,7 @@ namespace CM2KProgrammer
                 };
 
                 //row2
-                var Col2 = new StackLayout()
+                var Row2 = new StackLayout()
                 {
                     Items =
                     {
@@ -632,7 +632,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row3
-                var Col3 = new StackLayout()
+                var Row3 = new StackLayout()
                 {
                     Items =
                     {
@@ -649,7 +649,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row4
-                var Col4 = new StackLayout()
+                var Row4 = new StackLayout()
                 {
                     Items =
                     {
@@ -664,7 +664,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row5
-                var Col5 = new StackLayout()
+                var Row5 = new StackLayout()
                 {
                     Items =
                     {
@@ -681,7 +681,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row6
-                var Col6 = new StackLayout()
+                var Row6 = new StackLayout()
                 {
                     Items =
                     {
@@ -701,9 +701,9 @@ namespace CM2KProgrammer
                 {
                     Items =
                     {
-                    GroupStack.HeaderStack("Configuration", Col1, Col2),
-                    GroupStack.HeaderStack("Features",  Col3, Col4),
-                    GroupStack.HeaderStack("Calibration",  Col5, Col6)
+                    GroupStack.HeaderStack("Configuration", Row1, Row2),
+                    GroupStack.HeaderStack("Features",  Row3, Row4),
+                    GroupStack.HeaderStack("Calibration",  Row5, Row6)
                     },
                     Orientation = Orientation.Vertical
                 };
@@ -711,7 +711,7 @@ namespace CM2KProgrammer
             else if (this.activeConfiguration.Device == Device.RDR2000)
             {
                 //row1
-                var Col1 = new StackLayout()
+                var Row1 = new StackLayout()
                 {
                     Items =
                     {
@@ -726,7 +726,7 @@ namespace CM2KProgrammer
                 };
 
                 //row2
-                var Col2 = new StackLayout()
+                var Row2 = new StackLayout()
                 {
                     Items =
                     {
@@ -737,7 +737,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row3
-                var Col3 = new StackLayout()
+                var Row3 = new StackLayout()
                 {
                     Items =
                     {
@@ -752,7 +752,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row4
-                var Col4 = new StackLayout()
+                var Row4 = new StackLayout()
                 {
                     Items =
                     {
@@ -769,7 +769,7 @@ namespace CM2KProgrammer
                     Orientation = Orientation.Horizontal
                 };
                 //row5
-                var Col5 = new StackLayout()
+                var Row5 = new StackLayout()
                 {
                     Items =
                     {
@@ -789,9 +789,9 @@ namespace CM2KProgrammer
                 {
                     Items =
                     {
-                    GroupStack.HeaderStack("Configuration", Col1, Col2),
-                    GroupStack.HeaderStack("Features",  Col3),
-                    GroupStack.HeaderStack("Calibration",  Col4, Col5)
+                    GroupStack.HeaderStack("Configuration", Row1, Row2),
+                    GroupStack.HeaderStack("Features",  Row3),
+                    GroupStack.HeaderStack("Calibration",  Row4, Row5)
                     },
                     Orientation = Orientation.Vertical
                 };
@@ -799,7 +799,7 @@ namespace CM2KProgrammer
             else if (this.activeConfiguration.Device == Device.KRA405B)
             {
                 //row1
-                var Col1 = new StackLayout()
+                var Row1 = new StackLayout()
                 {
                     Items =
                     {
@@ -818,7 +818,7 @@ namespace CM2KProgrammer
                 {
                     Items =
                     {
-                    GroupStack.HeaderStack("Configuration", Col1),
+                    GroupStack.HeaderStack("Configuration", Row1),
                     },
                     Orientation = Orientation.Vertical
                 };
